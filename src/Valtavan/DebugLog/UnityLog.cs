@@ -34,10 +34,10 @@ namespace Valtavan.DebugLog
 		public static event Action<LogEntry.Severity, string> newLogEntry;
 
 		/// <summary>
-		/// The default offset 2 skips the frames of this method and LogManager.Log so frame 0 is
-		/// the caller; wrappers that add a call level must pass 3.
+		/// The default offset 1 skips the frame of this method, where the trace is taken, so frame 0
+		/// is the caller; wrappers that add a call level must pass 2.
 		/// </summary>
-		public static void AddLogEntry(LogTag tag, string message, UnityEngine.Object context, LogEntry.Severity severity = LogEntry.Severity.Default, int stackOffset = 2)
+		public static void AddLogEntry(LogTag tag, string message, UnityEngine.Object context, LogEntry.Severity severity = LogEntry.Severity.Default, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, severity, context, stackTrace, stackOffset);
@@ -45,13 +45,13 @@ namespace Valtavan.DebugLog
 
 		//--------------------------------------------------
 
-		public static void Hello(LogTag tag, int stackOffset = 2)
+		public static void Hello(LogTag tag, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(string.Empty, tag, LogEntry.Severity.Default, null, stackTrace, stackOffset);
 		}
 
-		public static void Hello(LogTag tag, UnityEngine.Object context, int stackOffset = 2)
+		public static void Hello(LogTag tag, UnityEngine.Object context, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(string.Empty, tag, LogEntry.Severity.Default, GetContext(context), stackTrace, stackOffset);
@@ -59,13 +59,13 @@ namespace Valtavan.DebugLog
 
 		//--------------------------------------------------
 
-		public static void Log(LogTag tag, string message, int stackOffset = 2)
+		public static void Log(LogTag tag, string message, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, LogEntry.Severity.Default, null, stackTrace, stackOffset);
 		}
 
-		public static void Log(LogTag tag, string message, UnityEngine.Object context, int stackOffset = 2)
+		public static void Log(LogTag tag, string message, UnityEngine.Object context, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, LogEntry.Severity.Default, GetContext(context), stackTrace, stackOffset);
@@ -73,13 +73,13 @@ namespace Valtavan.DebugLog
 
 		//--------------------------------------------------
 
-		public static void LogNotification(LogTag tag, string message, UnityEngine.Object context, int stackOffset = 2)
+		public static void LogNotification(LogTag tag, string message, UnityEngine.Object context, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, LogEntry.Severity.Notification, GetContext(context), stackTrace, stackOffset);
 		}
 
-		public static void LogNotification(LogTag tag, string message, int stackOffset = 2)
+		public static void LogNotification(LogTag tag, string message, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, LogEntry.Severity.Notification, null, stackTrace, stackOffset);
@@ -87,13 +87,13 @@ namespace Valtavan.DebugLog
 
 		//--------------------------------------------------
 
-		public static void LogWarning(LogTag tag, string message, int stackOffset = 2)
+		public static void LogWarning(LogTag tag, string message, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, LogEntry.Severity.Warning, null, stackTrace, stackOffset);
 		}
 
-		public static void LogWarning(LogTag tag, string message, UnityEngine.Object context, int stackOffset = 2)
+		public static void LogWarning(LogTag tag, string message, UnityEngine.Object context, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, LogEntry.Severity.Warning, GetContext(context), stackTrace, stackOffset);
@@ -101,13 +101,13 @@ namespace Valtavan.DebugLog
 
 		//--------------------------------------------------
 
-		public static void LogError(LogTag tag, string message, int stackOffset = 2)
+		public static void LogError(LogTag tag, string message, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, LogEntry.Severity.Error, null, stackTrace, stackOffset);
 		}
 
-		public static void LogError(LogTag tag, string message, UnityEngine.Object context, int stackOffset = 2)
+		public static void LogError(LogTag tag, string message, UnityEngine.Object context, int stackOffset = 1)
 		{
 			var stackTrace = new System.Diagnostics.StackTrace(true);
 			LogManager.Log(message, tag, LogEntry.Severity.Error, GetContext(context), stackTrace, stackOffset);
@@ -131,13 +131,13 @@ namespace Valtavan.DebugLog
 		public static void Check(LogTag tag, bool condition, Func<string> messageFunc, UnityEngine.Object context)
 		{
 			if (!condition)
-				LogWarning(tag, messageFunc != null ? messageFunc() : "check failed", context, 3);
+				LogWarning(tag, messageFunc != null ? messageFunc() : "check failed", context, 2);
 		}
 
 		public static void Check(LogTag tag, UnityEngine.Object objectThatShouldNotBeNull, UnityEngine.Object context)
 		{
 			if (objectThatShouldNotBeNull == null)
-				LogWarning(tag, "null check failed", context, 3);
+				LogWarning(tag, "null check failed", context, 2);
 		}
 
 		//--------------------------------------------------
@@ -148,7 +148,7 @@ namespace Valtavan.DebugLog
 			if (!condition)
 			{
 				string msg = messageFunc != null ? messageFunc() : "release assertion failed";
-				LogError(tag, msg, obj, 3);
+				LogError(tag, msg, obj, 2);
 
 				// Pauses the editor before throwing, so the state at failure can be inspected.
 				UnityEngine.Debug.Break();
@@ -166,7 +166,7 @@ namespace Valtavan.DebugLog
 				string msg = messageFunc != null ? messageFunc() : "assertion failed";
 				// The error is logged before the behaviour is disabled and before the throw, so it
 				// is recorded even if the exception is caught.
-				LogError(tag, msg, context, 3);
+				LogError(tag, msg, context, 2);
 				if (errorHandling == ErrorHandling.Disable)
 				{
 					// try to retrieve scripting object from context, so we can disable it
@@ -189,7 +189,7 @@ namespace Valtavan.DebugLog
 				string msg = "null assertion failed";
 				if (errorHandling == ErrorHandling.Disable)
 					msg += ", shutting down [" + context.name + "]";
-				LogError(tag, msg, context, 3);
+				LogError(tag, msg, context, 2);
 
 				if (errorHandling == ErrorHandling.Disable)
 				{
@@ -221,9 +221,9 @@ namespace Valtavan.DebugLog
 		/// Returns the method name, or an empty string if the frame belongs to a compiler generated type (ie () => {} passed as Func et all).
 		/// </summary>
 		/// <param name="frameIndex">Stack frame to pick up</param>
-		public static string methodName(int frameIndex = 3)
+		public static string methodName(int frameIndex = 2)
 		{
-			// Default 3 targets the caller of the method that called this one; a frame index past
+			// Default 2 targets the caller of the method that called this one; a frame index past
 			// the stack end returns null and the next line throws.
 			var stackFrame = new System.Diagnostics.StackTrace(true).GetFrame(frameIndex);
 			// check to see if the method is in an anonymous type
