@@ -33,6 +33,16 @@ namespace Valtavan.DebugLog
 
 		public static event Action<LogEntry.Severity, string> newLogEntry;
 
+		static UnityLog()
+		{
+			// Every entry LogManager takes, however it was logged, is passed on to newLogEntry.
+			LogManager.logEntryReceived += delegate(LogEntry entry, UnityEngine.Object context)
+			{
+				if (newLogEntry != null)
+					newLogEntry(entry.severity, entry.message);
+			};
+		}
+
 		/// <summary>
 		/// The default offset 1 skips the frame of this method, where the trace is taken, so frame 0
 		/// is the caller; wrappers that add a call level must pass 2.
