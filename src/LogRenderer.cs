@@ -425,14 +425,14 @@ public class LogRenderer
 			GUI.color = prevColor;
 		}
 
-		if (showFrameCount)
-			GUI.Label(new Rect(drawRect.x + 10 + 1 + frameInfoWidth, drawRect.y + line * (fontSize + 2) + yOffset + 1, textWidth, (fontSize + 2)), lineText, style);
+		GUI.Label(new Rect(drawRect.x + 10 + 1 + frameInfoWidth, drawRect.y + line * (fontSize + 2) + yOffset + 1, textWidth, (fontSize + 2)), lineText, style);
 
 		if (showInvocationInfo)
 			GUI.Label(new Rect(drawRect.x + 10 + 1 + fullWidth - invocationInfoWidth, drawRect.y + line * (fontSize + 2) + yOffset + 1, invocationInfoWidth, (fontSize + 2)), methodInfoText, style);
 		if (showContextInfo)
 			GUI.Label(new Rect(drawRect.x + 10 + 1 + fullWidth - invocationInfoWidth - contextInfoWidth, drawRect.y + line * (fontSize + 2) + yOffset + 1, contextInfoWidth, (fontSize + 2)), contextNameAndInstanceID, style);
-		GUI.Label(new Rect(drawRect.x + 10 + 1, drawRect.y + line * (fontSize + 2) + yOffset + 1, frameInfoWidth, (fontSize + 2)), frameInfoText, style);
+		if (showFrameCount)
+			GUI.Label(new Rect(drawRect.x + 10 + 1, drawRect.y + line * (fontSize + 2) + yOffset + 1, frameInfoWidth, (fontSize + 2)), frameInfoText, style);
 
 
 		if (isFuture)
