@@ -63,6 +63,12 @@ internal class CircularBuffer<T> : IEnumerable<T>
 
 		if (!IsFull)
 		{
+			// A null element is refused before anything is stored or any index moves.
+			if (element == null)
+			{
+				throw new ArgumentNullException("element", "Adding null element");
+			}
+
 			if (count > 0)
 			{
 				// Only advance when something is already stored; the first element goes to
@@ -75,13 +81,6 @@ internal class CircularBuffer<T> : IEnumerable<T>
 			}
 
 			data[lastIndex] = element;
-
-			// The element is already stored and lastIndex moved before this throw, but count is
-			// not incremented, so the slot is overwritten by the next Add.
-			if (element == null)
-			{
-				throw new ArgumentNullException("element", "Adding null element");
-			}
 
 			++count;
 			success = true;

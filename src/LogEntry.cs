@@ -58,9 +58,8 @@ public class LogEntry
 		var entry = new LogEntry(message, LogTag.System, LogEntry.Severity.Exception, null, null, 0);
 		entry.exceptionStackTrace = new ExceptionStackTrace(exceptionStackTraceText);
 		entry.stackFrameCount = entry.exceptionStackTrace.frames.Count;
-		// Requires at least one non-empty line in the trace text, otherwise indexing frame 0
-		// throws.
-		entry.methodName = entry.exceptionStackTrace.frames[0].methodName;
+		// A trace text without a non-empty line gives no frames and an empty method name.
+		entry.methodName = entry.exceptionStackTrace.frames.Count > 0 ? entry.exceptionStackTrace.frames[0].methodName : "";
 		return entry;
 	}
 

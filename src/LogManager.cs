@@ -15,15 +15,14 @@ public class LogManager : LogSingleton<LogManager>
 	private CircularBuffer<LogEntry> entries;
 	public static event Action<LogEntry, UnityEngine.Object> logEntryReceived;
 	private static string internalError = string.Empty;
-	private static System.Threading.ExecutionContext unityExecutionContext;
+	private static System.Threading.Thread unityThread;
 
 	public static event Action updated;
 
 	public LogManager()
 	{
-		// The constructing thread's execution context is captured so that IsMainThread can later
-		// recognise that thread.
-		unityExecutionContext = Thread.CurrentThread.ExecutionContext;
+		// The constructing thread is captured so that IsMainThread can later recognise it.
+		unityThread = Thread.CurrentThread;
 		entries = new CircularBuffer<LogEntry>(LogManager.MaxEntries);
 	}
 
@@ -110,8 +109,8 @@ public class LogManager : LogSingleton<LogManager>
 
 	static bool IsMainThread()
 	{
-		// Compares by reference against the context captured in the constructor.
-		return unityExecutionContext == System.Threading.Thread.CurrentThread.ExecutionContext;
+		// Compares by reference against the thread captured in the constructor.
+		return unityThread == System.Threading.Thread.CurrentThread;
 	}
 	
 	static void AddNewEntry(LogEntry newEntry, UnityEngine.Object context)

@@ -39,7 +39,7 @@ public class LogReceiver
 
 	void LogManager_logEntryReceived(LogEntry newEntry, UnityEngine.Object context)
 	{
-		if (!isPaused && filter(newEntry))
+		if (!isPaused && filter != null && filter(newEntry))
 		{
 			// A slot is freed first so that AddEntry never overwrites silently while a repeat may
 			// still be merged into the last entry.

@@ -369,6 +369,8 @@ public class LogRenderer
 		}
 		fontStyleNormal = FontStyle.Normal;
 		fontStyleSelected = useBold ? FontStyle.Bold : FontStyle.Normal;
+		// Rows take the new font's height, so the row capacity of drawRect changes with it.
+		UpdateLineCount();
 	}
 
 	/// <summary>

@@ -155,6 +155,15 @@ public class HistoryTests
 			receiver.SetEntryCount(1);
 			Assert.Equal("c", receiver[0].message);
 			Assert.Equal(new[] { "2>3", "0>1" }, invalidated.ToArray());
+
+			// A receiver without a filter holds nothing and lets later receivers hear of new entries.
+			receiver.SetFilter(null);
+			var later = new LogReceiver(5, entry => true);
+			LogManager.LogTest("d");
+			Assert.Equal(0, receiver.count);
+			Assert.Equal("d", later[3].message);
+			Assert.Equal("", LogManager.GetInternalError());
+			later.OnDestroy();
 			receiver.OnDestroy();
 		});
 	}

@@ -79,6 +79,10 @@ public class LoggingTests
 			Assert.Equal("Player:Update", entry.methodName);
 			Assert.EndsWith("NullReferenceException: boom [ 0]\r\n - Player:Update /Project/Assets/Scripts/Player.cs 12\r\n - Game.Tick /Project/ 0",
 				entry.ToStringWithFullStackTrace());
+
+			UnityLog.LogException("OutOfMemoryException", "");
+			Assert.Equal("OutOfMemoryException", Game.Newest().message);
+			Assert.Equal("", Game.Newest().methodName);
 		});
 	}
 

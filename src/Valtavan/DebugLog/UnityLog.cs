@@ -198,7 +198,7 @@ namespace Valtavan.DebugLog
 			{
 				string msg = "null assertion failed";
 				if (errorHandling == ErrorHandling.Disable)
-					msg += ", shutting down [" + context.name + "]";
+					msg += ", shutting down [" + GameObjectUtils.GetObjectInstanceName(context) + "]";
 				LogError(tag, msg, context, 2);
 
 				if (errorHandling == ErrorHandling.Disable)
