@@ -59,7 +59,7 @@ public class LogEntry
 		entry.exceptionStackTrace = new ExceptionStackTrace(exceptionStackTraceText);
 		entry.stackFrameCount = entry.exceptionStackTrace.frames.Count;
 		// A trace text without a non-empty line gives no frames and an empty method name.
-		entry.methodName = entry.exceptionStackTrace.frames.Count > 0 ? entry.exceptionStackTrace.frames[0].methodName : "";
+		entry.methodName = entry.stackFrameCount > 0 ? entry.exceptionStackTrace.frames[0].methodName : "";
 		return entry;
 	}
 

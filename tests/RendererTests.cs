@@ -42,7 +42,6 @@ public class RendererTests
 			Assert.Contains("GUI.Label (10, 32, 1180, 14) RGBA(1.00, 0.40, 0.20, 1.00) \"error CS0103: oops\"", screen);
 
 			bare.SetFont(new Font { fontSize = 24 }, true);
-			bare.drawRect = new Rect(0, 0, 1200, 200);
 			Assert.Equal(13, bare.lineCount);
 			Assert.Equal("RGBA(0.65, 0.65, 0.65, 1.00)", LogRenderer.GetTintColorTextField(Color.white).ToString());
 		});
