@@ -93,9 +93,9 @@ public class LogRenderer
 
 	public int RenderLogFillDrawRectSimple(LogReceiver logReceiver, int firstIndex, int highlightIndex = -1, bool expandStackTrace = false)
 	{
-		int need_to_call_web_port = 0;
-		bool need_to_call_webport_bool = false;
-		return RenderLogRange(logReceiver, firstIndex, lineCount, Color.white, out need_to_call_web_port, out need_to_call_webport_bool, highlightIndex, expandStackTrace);
+		int selectedFrameIndex;
+		bool clickedContext;
+		return RenderLogRange(logReceiver, firstIndex, lineCount, Color.white, out selectedFrameIndex, out clickedContext, highlightIndex, expandStackTrace);
 	}
 
 	public int RenderLogFillDrawRect(LogReceiver logReceiver, int firstIndex, Color tint, out int selectedFrameIndex, out bool clickedContext, 
@@ -142,14 +142,14 @@ public class LogRenderer
 		}
 
 		// draw console thingy
-		int drawConst = 4;
+		int yOffset = 4;
 		if (headline != "")
 		{
             style.normal.textColor = Color.white;
             style.fontStyle = FontStyle.Bold;
 			GUI.Box(drawRect, headline, style);
 			// The headline pushes every row down by one font height.
-			drawConst += fontSize;
+			yOffset += fontSize;
 		}
 		style.fontStyle = fontStyleNormal;
 
@@ -219,12 +219,12 @@ public class LogRenderer
 
 			lastIndex = Mathf.Clamp(lastIndex, lineOffset, logReceiver.count - 1);
 
-			int yOffset = 0;
+			int line = 0;
 			bool isSelected = false;
 			bool isFuture = true;
 			// The loop stops either at the last index or once rows run out, because a selected
 			// entry can take up several rows.
-			for (int n = lineOffset; yOffset < lineCount && n <= lastIndex; )
+			for (int n = lineOffset; line < lineCount && n <= lastIndex; )
 			{
 				isSelected = false;
 				isFuture = false;
@@ -276,13 +276,13 @@ public class LogRenderer
 					if (pos > 0)
 						logEntrShort = logEntr.Substring(0, pos);
 
-					if (RenderLogEntry(drawConst, yOffset, 1, isSelected, isHighlighted, n, col, fontStyle, logEntrShort, entr.invocationInfo, entr.frameInfo, entr.contextName, entr.contextID, out wasClicked, isFuture))
+					if (RenderLogEntry(yOffset, line, 1, isSelected, isHighlighted, n, col, fontStyle, logEntrShort, entr.invocationInfo, entr.frameInfo, entr.contextName, entr.contextID, out wasClicked, isFuture))
 					{
 						output = n;
 						selectedFrameIndex = -1;
 						clickedContext |= wasClicked;
 					}
-					yOffset++;
+					line++;
 				}
 				else
 				{
@@ -292,13 +292,13 @@ public class LogRenderer
 					style.wordWrap = true;
 
 					int lineCountMessageBody = computeLineCount(entr.message);
-					if (RenderLogEntry(drawConst, yOffset, lineCountMessageBody, isSelected, isHighlighted, n, col, fontStyle, logEntr, entr.invocationInfo, entr.frameInfo, entr.contextName, entr.contextID, out wasClicked, isFuture))
+					if (RenderLogEntry(yOffset, line, lineCountMessageBody, isSelected, isHighlighted, n, col, fontStyle, logEntr, entr.invocationInfo, entr.frameInfo, entr.contextName, entr.contextID, out wasClicked, isFuture))
 					{
 						output = n;
 						selectedFrameIndex = -1;
 						clickedContext |= wasClicked;
 					}
-					yOffset += lineCountMessageBody;
+					line += lineCountMessageBody;
 					style.wordWrap = false;
 
 					// render stack frame?
@@ -307,7 +307,7 @@ public class LogRenderer
 
 						fontStyle = fontStyleNormal;
 						// Stack frames also stop at the bottom of the view.
-						for (int i = 0; i < stackFrameCount && yOffset < lineCount; i++)
+						for (int i = 0; i < stackFrameCount && line < lineCount; i++)
 						{
 							string ss;
 							if (beVerbose)
@@ -322,12 +322,12 @@ public class LogRenderer
 								ss = entr.TryGetStackTraceMethodName(i);
 							}
 							col = entr.DoesStackFrameHaveSource(i) ? Color.white * 0.8f : Color.white * 0.65f;
-							if (RenderStackTraceLine(drawConst, yOffset, isSelected, n, col, fontStyle, ss))
+							if (RenderStackTraceLine(yOffset, line, isSelected, n, col, fontStyle, ss))
 							{
 								output = n;
 								selectedFrameIndex = i;
 							}
-							yOffset++;
+							line++;
 						}
 					}
 				}
