@@ -14,7 +14,6 @@ internal class CircularBuffer<T> : IEnumerable<T>
 	public void Filter(Predicate<T> filterPredicate)
 	{
 		int j = 0; // position in result array
-		int filtered = 0;
 
 		for (int i = 0; i < count; i++)
 		{
@@ -30,12 +29,11 @@ internal class CircularBuffer<T> : IEnumerable<T>
 					data[writeIndex] = entry;
 				}
 				j++;
-				filtered++;
 			}
 		}
-		count = filtered;
+		count = j;
 		// With nothing kept, lastIndex falls back to firstIndex, as for a fresh empty buffer.
-		lastIndex = filtered > 0 ? arrayIndex(filtered - 1) : firstIndex;
+		lastIndex = j > 0 ? arrayIndex(j - 1) : firstIndex;
 	}
 
 	private T[] data;
@@ -205,8 +203,7 @@ internal class CircularBuffer<T> : IEnumerable<T>
 	{
 		for (int i = count - 1; i >= 0; i--)
 		{
-			T entry = this[i];
-			yield return entry;
+			yield return this[i];
 		}
 	}
 	/// <summary>

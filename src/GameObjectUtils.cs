@@ -7,11 +7,11 @@ public static class GameObjectUtils
 		// Reference check first, because Unity's overloaded == also reports destroyed objects as
 		// null.
 		if (System.Object.ReferenceEquals(gameObject, null))
-			return string.Format("[null <N/A>]");
+			return "[null <N/A>]";
 
 		// unity overrides the null operators so we need this to reveal true null state
 		if (gameObject == null)
-			return string.Format("[Destroyed GameObject]");
+			return "[Destroyed GameObject]";
 
 		return string.Format("{0}", gameObject.name);
 	}

@@ -162,17 +162,17 @@ public class LogEntry
 		else if (invocationType == InvocationType.Other)
 		{
 			SetFrameCount(Time.frameCount);
-			frameInfo = string.Format("{0}", frameCount, fixedFrameCount);
+			frameInfo = frameCount.ToString();
 		}
 		else if (invocationType == InvocationType.Editor)
 		{
 			SetFrameCount(Time.frameCount);
-			frameInfo = string.Format("Edit", fixedFrameCount);
+			frameInfo = "Edit";
 		}
 		else if (invocationType == InvocationType.LoadingLevel)
 		{
 			SetFrameCount(Time.frameCount);
-			frameInfo = string.Format("Load", fixedFrameCount);
+			frameInfo = "Load";
 		}
 		else
 		{

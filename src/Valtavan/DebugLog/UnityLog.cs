@@ -1,4 +1,3 @@
-using Valtavan.DebugLog;
 using System;
 using UnityEngine;
 
@@ -237,10 +236,8 @@ namespace Valtavan.DebugLog
 			// the stack end returns null and the next line throws.
 			var stackFrame = new System.Diagnostics.StackTrace(true).GetFrame(frameIndex);
 			// check to see if the method is in an anonymous type
-			var frameMethodName = stackFrame.GetMethod().DeclaringType.GetCustomAttributes(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false).Length > 0 ? "" :
+			return stackFrame.GetMethod().DeclaringType.GetCustomAttributes(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false).Length > 0 ? "" :
 				string.Format("{0}.{1}", stackFrame.GetMethod().DeclaringType.Name, stackFrame.GetMethod().Name);
-
-			return frameMethodName;
 		}
 
 	}
